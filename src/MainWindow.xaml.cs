@@ -29,6 +29,7 @@ namespace TalreMex
         private AppSettings settings = null;
         private DeviceInfo devInfo = null;
         private List<string> uplFiles;
+        private WiaManager wiaManager;
         private LoginData publicLoginData = null;
         /// <summary>
         /// Nullable so that "not yet checked" can be told apart from "no scanner".
