@@ -517,7 +517,7 @@ namespace TalreMex
 					break;
 				case "Minimize size": myScType = ScanQualityTypes.ScanQualityMinimize;
 					break;
-				case "Bets preview": myScType = ScanQualityTypes.ScanQualityPrevievq;
+				case "Best preview": myScType = ScanQualityTypes.ScanQualityPrevievq;
 					break;
 				case "None": myScType = ScanQualityTypes.ScanQualityNone;
 					break;
