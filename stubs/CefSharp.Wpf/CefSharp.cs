@@ -43,13 +43,9 @@ namespace CefSharp
     /// </summary>
     public class CookieManager
     {
-        internal static readonly CookieManager Global = new CookieManager();
-
-        private readonly List<Cookie> cookies = new List<Cookie>();
-
         public Task<List<Cookie>> VisitAllCookiesAsync()
         {
-            return Task.FromResult(new List<Cookie>(cookies));
+            return Task.FromResult(new List<Cookie>());
         }
     }
 
@@ -63,12 +59,11 @@ namespace CefSharp
         }
 
         /// <summary>
-        /// Every browser shares the global cookie store; this touches no property of the control,
-        /// so it may be called from any thread.
+        /// Touches no property of the control, so it may be called from any thread.
         /// </summary>
         public static CookieManager GetCookieManager(this IWebBrowser browser)
         {
-            return CookieManager.Global;
+            return new CookieManager();
         }
     }
 
