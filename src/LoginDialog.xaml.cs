@@ -350,7 +350,7 @@ namespace TalreMex
                 return true;
             }
 
-            bool IRequestHandler.CanSetCookie(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, Cookie cookie)
+            bool IRequestHandler.CanSetCookie(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, CefSharp.Cookie cookie)
             {
                 return true;
             }

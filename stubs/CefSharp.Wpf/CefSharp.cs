@@ -2,7 +2,6 @@
 // registry does not serve: settings, script binding, the cookie manager and the handler interfaces
 // with the types they name. No page runs, so no script is executed and no cookie is set.
 using System.Collections.Generic;
-using System.Net;
 using System.Threading.Tasks;
 
 namespace CefSharp
@@ -36,6 +35,17 @@ namespace CefSharp
         {
             objects[name] = objectToBind;
         }
+    }
+
+    /// <summary>
+    /// A cookie as the browser's cookie store hands it out.
+    /// </summary>
+    public class Cookie
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+        public string Path { get; set; }
+        public string Domain { get; set; }
     }
 
     /// <summary>
