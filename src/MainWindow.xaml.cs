@@ -440,18 +440,14 @@ namespace TalreMex
                             else
                             {
                                 System.Windows.MessageBox.Show("Could not prepare at least one file for faxing. Please, check your scanner.", "Scan", MessageBoxButton.OK, MessageBoxImage.Information);
-                                // Returning on a failed page leaves Common.scannerTransId and the
-                                // temp files in place; the finally block still shows the browser.
+                                // Returning on a failed page leaves Common.scannerTransId in place;
+                                // the finally block still shows the browser and deletes the temp files.
                                 return;
                             }                            
                         }
                     }
                     // The id is reset so that the next scan starts a new transaction.
                     Common.scannerTransId = null;
-                    foreach (string img in uplFiles)
-                    {
-                        File.Delete(img);
-                    }
                 }
                 else
                 {
@@ -477,6 +473,10 @@ namespace TalreMex
             finally
             {
 			    ShowBrowserFromThread();
+                foreach (string img in uplFiles)
+                {
+                    File.Delete(img);
+                }
 			}			                       
         }
 
