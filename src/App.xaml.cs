@@ -101,19 +101,20 @@ namespace TalreMex
         private string GetCPUId()
         {
             String processorId = String.Empty;
-            System.Management.ManagementClass managClass = new System.Management.ManagementClass("win32_processor");
-            System.Management.ManagementObjectCollection managCollec = managClass.GetInstances();
-
-            foreach (System.Management.ManagementObject managObj in managCollec)
+            using (System.Management.ManagementClass managClass = new System.Management.ManagementClass("win32_processor"))
+            using (System.Management.ManagementObjectCollection managCollec = managClass.GetInstances())
             {
-
-                // Only the first processor instance is read; if none is found the id is empty and
-                // the device id is just "win_".
-                if (processorId == "")
+                foreach (System.Management.ManagementObject managObj in managCollec)
                 {
-                    // Only return processorId from first CPU 
-                    processorId = managObj.Properties["processorID"].Value.ToString();
-                    break;
+
+                    // Only the first processor instance is read; if none is found the id is empty and
+                    // the device id is just "win_".
+                    if (processorId == "")
+                    {
+                        // Only return processorId from first CPU 
+                        processorId = managObj.Properties["processorID"].Value.ToString();
+                        break;
+                    }
                 }
             }
 
