@@ -55,9 +55,10 @@ namespace TalreMex.Utils {
         static string GenerateHash() {
             string filePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string hash;
-            using (HashAlgorithm algorithm = new SHA1CryptoServiceProvider()) {
+            using (HashAlgorithm algorithm = new SHA1CryptoServiceProvider())
+            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
                 // SHA-1 gives 20 bytes, which Base64 turns into 28 characters.
-                hash = Convert.ToBase64String(algorithm.ComputeHash(new FileStream(filePath, FileMode.Open, FileAccess.Read)));
+                hash = Convert.ToBase64String(algorithm.ComputeHash(stream));
             }
             return hash;
         }
@@ -78,7 +79,7 @@ namespace TalreMex.Utils {
                 }
             }
             catch (Exception cause) {
-                VanLog.Log("GetIsHttpInternetAccessAvailableAsync", cause.Message);
+                VanLog.Log("Error during GetIsHttpInternetAccessAvailableAsync, error:  " + cause.Message, "P");
                 return false;
             }
         }
