@@ -30,6 +30,7 @@ namespace TalreMex
         public string SigninGoogleValdevikId = "";
 
         private RequestHandler MyRequestHandler;
+        private HttpListener googleListener;
 
         public LoginData LoginData { get; private set; }
 
@@ -58,6 +59,8 @@ namespace TalreMex
                 wpfJsInterface.doAppLogin += browser_doAppLogin;
 
                 Browser.RequestHandler = MyRequestHandler;
+                // A sign-in that never returns to the loopback listener is released with the dialog.
+                Closed += (s, e) => googleListener?.Stop();
 
                 // Address is set only after the control has loaded, because LoginUrl comes from
                 // settings fetched asynchronously.
@@ -200,6 +203,9 @@ namespace TalreMex
             // provides.
             var http = new HttpListener();
             http.Prefixes.Add(redirectURI);
+            // The listener of an earlier, unfinished attempt is stopped before this one starts.
+            googleListener?.Stop();
+            googleListener = http;
             http.Start();
 
             // Creates the OAuth 2.0 authorization request.
