@@ -712,6 +712,8 @@ namespace TalreMex
                     settings = await (Application.Current as App).GetAppSettingsAsync();
                     RetrievLoginDataFromReg();
                     setLoginVisibility();
+                    // A failed settings download stays on the offline screen for another Reload.
+                    if (settings == null) return;
                     Browser.Address = settings.Url;
                 } else
                 {
