@@ -22,18 +22,15 @@ namespace CefSharp
         public bool LegacyBindingEnabled { get; set; }
     }
 
-    /// <summary>
-    /// Keeps each object registered for page script under its name.
-    /// </summary>
     public class JavascriptObjectRepository
     {
-        private readonly Dictionary<string, object> objects = new Dictionary<string, object>();
-
         public JavascriptBindingSettings Settings { get; } = new JavascriptBindingSettings();
 
+        /// <summary>
+        /// No page script runs here, so the object is bound to nothing.
+        /// </summary>
         public void Register(string name, object objectToBind, bool isAsync, BindingOptions options)
         {
-            objects[name] = objectToBind;
         }
     }
 
