@@ -440,8 +440,8 @@ namespace TalreMex
                             else
                             {
                                 System.Windows.MessageBox.Show("Could not prepare at least one file for faxing. Please, check your scanner.", "Scan", MessageBoxButton.OK, MessageBoxImage.Information);
-                                // Returning on a failed page leaves Common.scannerTransId in place;
-                                // the finally block still shows the browser and deletes the temp files.
+                                // Returning on a failed page still runs the finally block, which shows
+                                // the browser, resets Common.scannerTransId and deletes the temp files.
                                 return;
                             }                            
                         }
@@ -473,6 +473,7 @@ namespace TalreMex
             finally
             {
 			    ShowBrowserFromThread();
+                Common.scannerTransId = null;
                 foreach (string img in uplFiles)
                 {
                     File.Delete(img);
