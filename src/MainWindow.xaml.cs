@@ -446,8 +446,6 @@ namespace TalreMex
                             }                            
                         }
                     }
-                    // The id is reset so that the next scan starts a new transaction.
-                    Common.scannerTransId = null;
                 }
                 else
                 {
@@ -473,6 +471,7 @@ namespace TalreMex
             finally
             {
 			    ShowBrowserFromThread();
+                // The id is reset so that the next scan starts a new transaction.
                 Common.scannerTransId = null;
                 foreach (string img in uplFiles)
                 {
